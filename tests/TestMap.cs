@@ -1,0 +1,72 @@
+using System.IO;
+using System.Text;
+
+namespace Tests
+{
+    /// <summary>
+    /// Writes a small map file in the layout that Halo2Map.LoadH2Map and Form1 read: a scnr
+    /// whose BSP list holds the two sbsp tags, each BSP with two floats at +0x2C.
+    /// </summary>
+    static class TestMap
+    {
+        public const int Magic = 0x10000000;
+        public const int IndexOffset = 1024;
+        public const int IndexSize = 32 + 3 * 16;
+        public const int ScnrMeta = IndexOffset + IndexSize;
+        public const int BspOneMeta = ScnrMeta + 540 + 2 * 68;
+        public const int BspTwoMeta = BspOneMeta + 64;
+        public const int FileTable = BspTwoMeta + 64;
+        public static readonly string[] Classes = { "scnr", "sbsp", "sbsp" };
+        public static readonly string[] Paths = { "scenarios\\test", "bsp\\one", "bsp\\two" };
+        public static readonly int[] Metas = { ScnrMeta, BspOneMeta, BspTwoMeta };
+        public static readonly int[] Sizes = { BspOneMeta - ScnrMeta, 64, 64 };
+
+        /// <summary>Tag IDs have bytes above 0x7F, as real ones do.</summary>
+        public static int Id(int tag)
+        {
+            return unchecked((int)0xE1A00000) + tag;
+        }
+
+        public static string Write(float[] floats)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
+            BinaryWriter bw = new BinaryWriter(File.Create(path), Encoding.ASCII);
+            bw.Seek(16, SeekOrigin.Begin);
+            bw.Write(IndexOffset); bw.Write(IndexSize); bw.Write(FileTable - ScnrMeta);
+            bw.Seek(408, SeekOrigin.Begin);
+            bw.Write(Encoding.ASCII.GetBytes("testmap\0"));
+            bw.Seek(708, SeekOrigin.Begin);
+            bw.Write(FileTable);
+
+            bw.Seek(IndexOffset, SeekOrigin.Begin);
+            bw.Write(0x100); bw.Write(0); bw.Write(0x100); bw.Write(new byte[12]); bw.Write(Classes.Length);
+            bw.Seek(IndexOffset + 32, SeekOrigin.Begin);
+            for (int i = 0; i < Classes.Length; i++)
+            {
+                char[] reversed = Classes[i].ToCharArray();
+                System.Array.Reverse(reversed);
+                bw.Write(reversed); bw.Write(Id(i + 1)); bw.Write(Metas[i] + Magic); bw.Write(Sizes[i]);
+            }
+
+            bw.Seek(ScnrMeta + 528, SeekOrigin.Begin);
+            bw.Write(2); bw.Write(ScnrMeta + 540 + Magic);
+            for (int k = 0; k < 2; k++)
+            {
+                bw.Seek(ScnrMeta + 540 + 68 * k, SeekOrigin.Begin);
+                bw.Write(Metas[k + 1]); bw.Write(64); bw.Write(Magic);
+                bw.Seek(ScnrMeta + 540 + 68 * k + 20, SeekOrigin.Begin);
+                bw.Write(Id(k + 2));
+                bw.Seek(Metas[k + 1] + 0x2C, SeekOrigin.Begin);
+                bw.Write(floats[2 * k]); bw.Write(floats[2 * k + 1]);
+            }
+
+            bw.Seek(FileTable, SeekOrigin.Begin);
+            foreach (string tagPath in Paths)
+            {
+                bw.Write(Encoding.ASCII.GetBytes(tagPath + "\0"));
+            }
+            bw.Close();
+            return path;
+        }
+    }
+}
