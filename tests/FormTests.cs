@@ -12,8 +12,6 @@ namespace Tests
 {
     public class FormTests
     {
-        static readonly float[] Floats = { 1.5f, 2.5f, 3.25f, 4.75f };
-
         /// <summary>Sets the map into the form and loads it as button1_Click does after the file dialog.</summary>
         static Form1 OpenMap(string path)
         {
@@ -38,7 +36,7 @@ namespace Tests
         [Fact]
         public void OpenMapListsTheSbspPathsInIndexOrder()
         {
-            using (Form1 form = OpenMap(TestMap.Write(Floats)))
+            using (Form1 form = OpenMap(TestMap.Write()))
             {
                 ComboBox combo = (ComboBox)form.Controls["comboBox1"];
                 Assert.Equal(new[] { "bsp\\one", "bsp\\two" }, combo.Items.Cast<string>());
@@ -48,7 +46,7 @@ namespace Tests
         [Fact]
         public void ChoosingABspShowsItsFloorAndCeiling()
         {
-            using (Form1 form = OpenMap(TestMap.Write(Floats)))
+            using (Form1 form = OpenMap(TestMap.Write()))
             {
                 ((ComboBox)form.Controls["comboBox1"]).SelectedIndex = 1;
                 Assert.Equal(3.25f.ToString(), form.Controls["textBox2"].Text);
@@ -79,7 +77,7 @@ namespace Tests
                 Assert.Equal(0, boxesClosed);
             }
 
-            string path = TestMap.Write(Floats);
+            string path = TestMap.Write();
             using (Form1 form = OpenMap(path))
             {
                 form.Show();

@@ -337,8 +337,8 @@ namespace LoadHalo2MapC
                 this.H2DependancyCount = 1;
                 this.H2LoneIDCount = 1;
                 this.H2ReflexiveCount = 1;
-                //Open the map for reading
-                BinaryReader br = new BinaryReader(new FileStream(this.MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read));
+                //Open the map for reading; ASCII takes each class as exactly 4 bytes, one char a byte
+                BinaryReader br = new BinaryReader(new FileStream(this.MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read), Encoding.ASCII);
 
                 /*---This is the Check for Dependancys and LoneID's---*/
                 br.BaseStream.Position = MetaOffset;
