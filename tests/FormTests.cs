@@ -12,13 +12,10 @@ namespace Tests
 {
     public class FormTests
     {
-        /// <summary>Sets the map into the form and loads it as button1_Click does after the file dialog.</summary>
-        static Form1 OpenMap(string path)
+        /// <summary>Sets the loaded map into the form and lists its BSPs as button1_Click does after the file dialog.</summary>
+        static Form1 OpenMap(H2Map.Halo2Map map)
         {
             Form1 form = new Form1();
-            H2Map.Halo2Map map = new H2Map.Halo2Map();
-            map.MapLocation = path;
-            map.LoadH2Map();
             typeof(Form1).GetField("HaloMap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, map);
             typeof(Form1).GetMethod("sbsptaglist", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
             return form;
@@ -36,7 +33,7 @@ namespace Tests
         [Fact]
         public void OpenMapListsTheSbspPathsInIndexOrder()
         {
-            using (Form1 form = OpenMap(TestMap.Write()))
+            using (Form1 form = OpenMap(TestMap.Load()))
             {
                 ComboBox combo = (ComboBox)form.Controls["comboBox1"];
                 Assert.Equal(new[] { "bsp\\one", "bsp\\two" }, combo.Items.Cast<string>());
@@ -46,7 +43,7 @@ namespace Tests
         [Fact]
         public void ChoosingABspShowsItsFloorAndCeiling()
         {
-            using (Form1 form = OpenMap(TestMap.Write()))
+            using (Form1 form = OpenMap(TestMap.Load()))
             {
                 ((ComboBox)form.Controls["comboBox1"]).SelectedIndex = 1;
                 Assert.Equal(3.25f.ToString(), form.Controls["textBox2"].Text);
@@ -77,8 +74,9 @@ namespace Tests
                 Assert.Equal(0, boxesClosed);
             }
 
-            string path = TestMap.Write();
-            using (Form1 form = OpenMap(path))
+            H2Map.Halo2Map map = TestMap.Load();
+            string path = map.MapLocation;
+            using (Form1 form = OpenMap(map))
             {
                 form.Show();
                 ((ComboBox)form.Controls["comboBox1"]).SelectedIndex = 1;

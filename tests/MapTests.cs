@@ -7,14 +7,6 @@ namespace Tests
 {
     public class MapTests
     {
-        static H2Map.Halo2Map Load()
-        {
-            H2Map.Halo2Map map = new H2Map.Halo2Map();
-            map.MapLocation = TestMap.Write();
-            map.LoadH2Map();
-            return map;
-        }
-
         static string[] Texts(TreeNodeCollection nodes)
         {
             return nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
@@ -23,7 +15,7 @@ namespace Tests
         [Fact]
         public void LoadReadsHeaderAndTagsPairedWithPaths()
         {
-            H2Map.Halo2Map map = Load();
+            H2Map.Halo2Map map = TestMap.Load();
             Assert.True(map.MapLoaded);
             Assert.Equal("testmap", map.mapName);
             Assert.Equal(4, map.objectCount);
@@ -39,7 +31,7 @@ namespace Tests
         public void TreeViewHoldsOneNodePerClassWithItsPaths()
         {
             TreeView tree = new TreeView();
-            Load().LoadIntoTreeView(tree, new ProgressBar());
+            TestMap.Load().LoadIntoTreeView(tree, new ProgressBar());
             TreeNode root = tree.Nodes.Cast<TreeNode>().Single();
             Assert.Equal("Map(testmap)", root.Text);
             Assert.Equal(new[] { "[sbsp]", "[scnr]", "[vehi]" }, Texts(root.Nodes).OrderBy(t => t));
@@ -50,7 +42,7 @@ namespace Tests
         [Fact]
         public void ListBoxTakesOneClassOrEveryPath()
         {
-            H2Map.Halo2Map map = Load();
+            H2Map.Halo2Map map = TestMap.Load();
             ListBox oneClass = new ListBox();
             map.LoadIntoListBox(oneClass, new ProgressBar(), "sbsp");
             Assert.Equal(new[] { "bsp\\one", "bsp\\two" }, oneClass.Items.Cast<string>());
@@ -62,7 +54,7 @@ namespace Tests
         [Fact]
         public void StringIdNameFollowsTheSecondValueOfItsEntry()
         {
-            H2Map.Halo2Map map = Load();
+            H2Map.Halo2Map map = TestMap.Load();
             Assert.Equal("first_name", map.FindStringIdName(0).TrimEnd('\0'));
             Assert.Equal("second_name", map.FindStringIdName(4).TrimEnd('\0'));
         }
@@ -70,7 +62,7 @@ namespace Tests
         [Fact]
         public void TagIndexByPathIsZeroForAnUnknownPath()
         {
-            H2Map.Halo2Map map = Load();
+            H2Map.Halo2Map map = TestMap.Load();
             Assert.Equal(4, map.FindTagIndexByPath("vehicles\\banshee"));
             Assert.Equal(0, map.FindTagIndexByPath("vehicles\\ghost"));
         }
@@ -78,7 +70,7 @@ namespace Tests
         [Fact]
         public void ScanListsDependenciesLoneIdsAndReflexives()
         {
-            H2Map.Halo2Map map = Load();
+            H2Map.Halo2Map map = TestMap.Load();
             map.ScanDependancysLoneIDsAndReflexives(4);
             Assert.Equal(2, map.H2DependancyCount);
             Assert.Equal(1, map.H2LoneIDCount);

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using LoadHalo2MapC;
 
 namespace Tests
 {
@@ -30,6 +31,15 @@ namespace Tests
         public static int Id(int tag)
         {
             return unchecked((int)0xE1A00000) + tag;
+        }
+
+        /// <summary>Writes the map and loads it as Form1's Open Map does.</summary>
+        public static H2Map.Halo2Map Load()
+        {
+            H2Map.Halo2Map map = new H2Map.Halo2Map();
+            map.MapLocation = Write();
+            map.LoadH2Map();
+            return map;
         }
 
         public static string Write()
