@@ -76,9 +76,16 @@ namespace Tests
 
             H2Map.Halo2Map map = TestMap.Load();
             string path = map.MapLocation;
+            byte[] before = File.ReadAllBytes(path);
             using (Form1 form = OpenMap(map))
             {
                 form.Show();
+                // With no BSP chosen, Save writes nothing, whatever the boxes hold.
+                form.Controls["textBox2"].Text = 9f.ToString();
+                form.Controls["textBox1"].Text = 10f.ToString();
+                ((Button)form.Controls["button2"]).PerformClick();
+                Assert.Equal(before, File.ReadAllBytes(path));
+
                 ((ComboBox)form.Controls["comboBox1"]).SelectedIndex = 1;
                 form.Controls["textBox2"].Text = 7.5f.ToString();
                 form.Controls["textBox1"].Text = 8.25f.ToString();

@@ -45,7 +45,7 @@ namespace LoadHalo2MapC
             public void LoadH2Map()
             {
                 //open the map file for read
-                BinaryReader br = new BinaryReader(new FileStream(this.MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read));
+                using BinaryReader br = new BinaryReader(new FileStream(this.MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read));
 
                 br.BaseStream.Position = 16;
                 // Read as signed 32-bit ints and widened to long, so a stored value above
@@ -251,7 +251,7 @@ namespace LoadHalo2MapC
             /// </summary>
             public string FindStringIdName(int id)//Returns the name of a stringid
             {
-                BinaryReader br = new BinaryReader(new FileStream(this.MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read));
+                using BinaryReader br = new BinaryReader(new FileStream(this.MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read));
                 string str = "nulled"; //default incase it something goes wrong
 
                 //move to offset
@@ -338,14 +338,14 @@ namespace LoadHalo2MapC
                 this.H2LoneIDCount = 1;
                 this.H2ReflexiveCount = 1;
                 //Open the map for reading; ASCII takes each class as exactly 4 bytes, one char a byte
-                BinaryReader br = new BinaryReader(new FileStream(this.MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read), Encoding.ASCII);
+                using BinaryReader br = new BinaryReader(new FileStream(this.MapLocation, FileMode.Open, FileAccess.Read, FileShare.Read), Encoding.ASCII);
 
                 /*---This is the Check for Dependancys and LoneID's---*/
                 br.BaseStream.Position = MetaOffset;
 
-                // Each step reads 8 bytes, class then ID, so matches may overlap and the last step
-                // reads 4 bytes past the meta end.
-                for (int i = 0; i <= MetaSize - 4; i += 4)//I = the offset from file offset where to look to find the ID of a dependancy
+                // Each step reads 8 bytes, class then ID, so matches may overlap; the last step
+                // reads the meta's last 8 bytes.
+                for (int i = 0; i <= MetaSize - 8; i += 4)//I = the offset from file offset where to look to find the ID of a dependancy
                 {
                     br.BaseStream.Position = MetaOffset + i;
 

@@ -148,6 +148,7 @@ namespace Vehicle_Ceilings
             OD.Filter = "Halo 2 Map (*.map)|*.map";
             if (OD.ShowDialog() == DialogResult.OK)
             {
+                this.sbsploaded = false;
                 this.HaloMap.MapLocation = OD.FileName;
                 this.HaloMap.LoadH2Map();
                 this.sbsptaglist();
@@ -170,10 +171,12 @@ namespace Vehicle_Ceilings
         /// <summary>
         /// Finds the selected sbsp among the first scnr tag's entries and shows the two floats at
         /// 0x2C of its data. If nothing matches, sbspoffset keeps its previous value, zero before
-        /// any match, and the floats are read from there.
+        /// any match, and the floats are read from there; sbsploaded stays false, so Save writes
+        /// nothing.
         /// </summary>
         private void loadselsbspoffset()
         {
+            sbsploaded = false;
             for (int i = 0; i < this.HaloMap.H2Tag.Length; i++)
             {
                 if (this.HaloMap.H2Tag[i].TagClass == "scnr")
@@ -184,7 +187,7 @@ namespace Vehicle_Ceilings
             }
 
 
-            FileStream fs = File.Open(this.HaloMap.MapLocation,
+            using FileStream fs = File.Open(this.HaloMap.MapLocation,
                          FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
 
             BinaryReader br = new BinaryReader(fs);
@@ -244,9 +247,9 @@ namespace Vehicle_Ceilings
 
         private void button2_Click(object sender, EventArgs e)
         {
-            if (HaloMap.MapLoaded == true)
+            if (HaloMap.MapLoaded == true && sbsploaded == true)
             {
-                FileStream fs = File.Open(this.HaloMap.MapLocation,
+                using FileStream fs = File.Open(this.HaloMap.MapLocation,
                              FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
 
                 BinaryReader br = new BinaryReader(fs);
