@@ -258,8 +258,8 @@ namespace LoadHalo2MapC
                 br.BaseStream.Position = this.stringidindexoffset + id;
                 
 
-                uint ID_StringOffset = (UInt16)br.ReadUInt16();
-                int ID_StringLength = (Int16)br.ReadInt16();
+                uint ID_StringOffset = br.ReadUInt16();
+                int ID_StringLength = br.ReadInt16();
                 // Debug.WriteLine is compiled only into debug builds.
                 System.Diagnostics.Debug.WriteLine(ID_StringOffset);
 
