@@ -272,8 +272,7 @@ namespace LoadHalo2MapC
                     // Always 24 bytes, so a shorter name comes back with its terminating zero and
                     // whatever follows; bytes above 127 decode as '?'. Near the end of the file
                     // ReadBytes returns fewer.
-                    byte[] StringName = new byte[24];
-                    StringName = br.ReadBytes(24);
+                    byte[] StringName = br.ReadBytes(24);
                     str = Encode.GetString(StringName);
 
                 }
@@ -284,8 +283,7 @@ namespace LoadHalo2MapC
                     {
                         br.BaseStream.Position = this.stringidtableoffset + ID_StringOffset;
                         ASCIIEncoding Encode = new ASCIIEncoding();
-                        byte[] StringName = new byte[24];
-                        StringName = br.ReadBytes(24);
+                        byte[] StringName = br.ReadBytes(24);
                         str = Encode.GetString(StringName);
                     }
                 }
