@@ -229,10 +229,10 @@ namespace Vehicle_Ceilings
 
             // The first float goes to textBox2, placed after "Vehicle Floor"; the second to
             // textBox1, after "Vehicle Ceiling". button2_Click writes them back in that order.
-            float sbspsize1 = br.ReadSingle();
-            float sbspsize2 = br.ReadSingle();
-            textBox1.Text = sbspsize2.ToString();
-            textBox2.Text = sbspsize1.ToString();
+            float vehiclefloor = br.ReadSingle();
+            float vehicleceiling = br.ReadSingle();
+            textBox1.Text = vehicleceiling.ToString();
+            textBox2.Text = vehiclefloor.ToString();
             // Closing the reader closes fs; the later Close calls find it already closed.
             br.Close();
             bw.Close();
